@@ -167,9 +167,6 @@ namespace DraneDor
 				StringUtils.CleanupObject2(addInInstance);
 				addInInstance = null;
 				StringUtils.CleanupObject2(explorer);
-				// The explorer passes through both the shared cleanup helper and a direct
-				// ReleaseComObject before the field is cleared.
-				Marshal.ReleaseComObject(explorer);
 				explorer = null;
 				popups.CleanUp();
 				
@@ -391,15 +388,15 @@ namespace DraneDor
 				
 				if(call_state == CallState.Closed)
 				{
-					// A delay of 0 closes the popup at once. Any other value closes it 3 seconds
-					// after the call ends, not after the configured number of seconds.
+					// A delay of 0 closes the popup at once, any other value that many seconds
+					// after the call ends.
 					if(Connect.settings.popup_close_delay == 0)
 					{
 						popups.Close(call_id);
 					}
 					else
 					{
-						popups.CloseAt(call_id, DateTime.Now.AddSeconds(3));
+						popups.CloseAt(call_id, DateTime.Now.AddSeconds(Connect.settings.popup_close_delay));
 					}
 				}
 			}
@@ -637,8 +634,7 @@ namespace DraneDor
 			}
 			catch(Exception ex)
 			{
-				// TargetSite can be null, in which case this line throws from inside the catch.
-				string str = "Connect: FindContacts: exception:\n" + ex.Message + "\nTarget:" + ex.TargetSite.ToString();
+				string str = "Connect: FindContacts: exception:\n" + ex.Message + "\nTarget:" + ex.TargetSite;
 				Log.WriteLine(str, 1);
 			}
 			
@@ -772,8 +768,8 @@ namespace DraneDor
 				{
 					MessageBox.Show("Exception " + ex.Message);
 				}
-				// If Add also failed, DaldarenBar is still null here and this line throws.
-				DaldarenBar.Visible = true;
+				if(DaldarenBar != null)
+					DaldarenBar.Visible = true;
 			}
 
 			StringUtils.CleanupObject2(cBars);

@@ -129,11 +129,9 @@ namespace DraneDor
             {
                 ContextMenuItemClass.oldIgnore = this.IgnoreCommandbarsChanges;
                 this.IgnoreCommandbarsChanges = true;
+                ContextMenuItemClass.oldProtect = bar.Protection;
+                bar.Protection = MsoBarProtection.msoBarNoProtection;
             }
-            // This runs for both values of Restore, so protection is saved and then cleared on
-            // each call.
-            ContextMenuItemClass.oldProtect = bar.Protection;
-            bar.Protection = MsoBarProtection.msoBarNoProtection;
         }
     }
 }

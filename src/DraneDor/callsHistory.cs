@@ -19,7 +19,7 @@ namespace DraneDor
         {
             if (StringUtils.IsEmptyString(phone))
                 return;
-            if (phone.Substring(0, 2).Equals("CO"))
+            if (phone.StartsWith("CO"))
                 return;
 
             CallsHistoryRecord rec;
