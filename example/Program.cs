@@ -145,6 +145,9 @@ static class Program
     {
         if (control.Visible && control.Text != "")
             Console.WriteLine(indent + ": " + control.Text.Replace("\n", " / ") + (control is CheckBox && ((CheckBox)control).Checked ? " [x]" : ""));
+        if (control is ListBox)
+            foreach (object item in ((ListBox)control).Items)
+                Console.WriteLine(indent + ": " + item);
         foreach (Control c in control.Controls)
             Show(c, "  " + indent);
     }
