@@ -14,6 +14,7 @@ static class Program
     static Items contacts;
     static DraneDor.Connect connect;
     static Array custom = new object[0];
+    static readonly Control ui = new Control();
 
     [STAThread]
     static void Main()
@@ -24,7 +25,6 @@ static class Program
                     contacts = folder.Items;
         connect = new DraneDor.Connect();
         connect.OnConnection(app, ext_ConnectMode.ext_cm_Startup, null, ref custom);
-        Control ui = new Control();
         ui.CreateControl();
         ui.BeginInvoke(new Action(() => connect.OnStartupComplete(ref custom)));
         new Thread(() =>
@@ -120,8 +120,6 @@ static class Program
     /// <summary>A click on a command bar button. It runs after this command, since it may open a dialog.</summary>
     static void Click(Office.CommandBarControl button)
     {
-        Control ui = new Control();
-        ui.CreateControl();
         ui.BeginInvoke(new Action(((Office.CommandBarButton)button).Execute));
     }
 
