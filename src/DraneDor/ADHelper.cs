@@ -26,7 +26,7 @@ namespace DraneDor
         {
             var outlookContact = (ContactItem)applicationObject.CreateItem(OlItemType.olContactItem);
 
-            DirectoryEntry de = sr.GetDirectoryEntry();
+            using DirectoryEntry de = sr.GetDirectoryEntry();
 
             Log.WriteLine("Start to copy from AD to Outlook contact... Number of property names=" + de.Properties.PropertyNames.Count, 1);
 
@@ -78,19 +78,19 @@ namespace DraneDor
             {
                 outlookContact.Email1Address = de.Properties["mail"][0].ToString();
             }
-            // The manager value is a distinguished name and must contain "CN=" at least twice. The
-            // text between them is taken, and the -4 drops the "CN=" prefix and the comma before
-            // the second "CN=". For example, "CN=Sales Head,CN=Users" gives iFirst 0 and iSecond
-            // 14, so the name is "Sales Head".
+            // The manager value is a distinguished name. The name follows the first "CN=" and ends
+            // at the last comma before the next "=", whether the next part is a CN, OU or DC, so an
+            // escaped comma inside the name stays. For example, "CN=Sales Head,OU=Sales" gives
+            // iFirst 0 and iSecond 13, so the name is "Sales Head".
             if (de.Properties["manager"].Count > 0)
             {
                 string sManager = de.Properties["manager"][0].ToString();
                 int iFirst, iSecond;
 
                 iFirst = sManager.IndexOf("CN=");
-                iSecond = sManager.IndexOf("CN=", iFirst + 3);
+                iSecond = sManager.LastIndexOf(",", sManager.IndexOf("=", iFirst + 3));
 
-                outlookContact.ManagerName = sManager.Substring(iFirst+3, iSecond-iFirst-4);
+                outlookContact.ManagerName = sManager.Substring(iFirst+3, iSecond-iFirst-3);
             }
             if (de.Properties["middlename"].Count > 0)
             {

@@ -247,7 +247,7 @@ namespace DraneDor
 		{
 			try
 			{
-				DialForm2 df = new DialForm2(dialPlan, callsHistory);
+				using DialForm2 df = new DialForm2(dialPlan, callsHistory);
 				
 				// Starts the list empty, so only the numbers of this contact are offered.
 				df.comboBox1.Items.Clear();

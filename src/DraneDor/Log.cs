@@ -33,11 +33,14 @@ namespace DraneDor
 		{
 			if (log != null && log_on && level <= log_level)
 			{
-				log.Write(DateTime.Now + "  thread[" + Thread.CurrentThread.ManagedThreadId + "]  ");
-				log.WriteLine(line);
-				// The writer is flushed after every line so that entries survive a crash of the
-				// host.
-				log.Flush();
+				lock (log)
+				{
+					log.Write(DateTime.Now + "  thread[" + Thread.CurrentThread.ManagedThreadId + "]  ");
+					log.WriteLine(line);
+					// The writer is flushed after every line so that entries survive a crash of the
+					// host.
+					log.Flush();
+				}
 			}
 		}
 		

@@ -30,13 +30,13 @@ namespace DraneDor
 
 		public void Add( int call_id )
 		{
-			// A call id that already has a popup is ignored, so each call shows at most one
-			// window.
-			if( FindPopup(call_id)!=null )
-				return;
-
 			lock(this)
 			{
+				// A call id that already has a popup is ignored, so each call shows at most one
+				// window.
+				if( FindPopup(call_id)!=null )
+					return;
+
 				// The new popup sits above the highest one on the first screen. With a working
 				// height of 1040 and tops at 900 and 760, it gets 760 as its bottom.
 				int distance_from_bottom = System.Windows.Forms.Screen.AllScreens[0].WorkingArea.Height;
