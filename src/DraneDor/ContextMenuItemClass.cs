@@ -7,10 +7,6 @@ namespace DraneDor
 {
     public partial class ContextMenuItemClass
     {
-        static ContextMenuItemClass()
-        {
-        }
-
         public ContextMenuItemClass()
         {
         }
@@ -19,7 +15,7 @@ namespace DraneDor
         private CommandBarButton ContextButton;
         private Explorer explorer;
         private bool IgnoreCommandbarsChanges;
-        private EventHandler n;
+        private EventHandler menuClick;
         /// <summary>
         /// These saved values are static and shared by every instance, so ChangingBar calls with
         /// Restore false and true have to come in pairs and must not overlap.
@@ -64,8 +60,7 @@ namespace DraneDor
             }
             // This flag is raised by ChangingBar while the bar is being modified, so updates
             // caused by that work return here instead of adding the button again.
-            bool ignoreCommandbarsChanges = this.IgnoreCommandbarsChanges;
-            if (ignoreCommandbarsChanges)
+            if (this.IgnoreCommandbarsChanges)
             {
                 return;
             }
@@ -86,36 +81,36 @@ namespace DraneDor
         {
             add
             {
-                EventHandler eventHandler;
-                EventHandler eventHandler1 = this.n;
-                // Lock-free add: if another thread replaced n between the read and the swap,
+                EventHandler expected;
+                EventHandler actual = this.menuClick;
+                // Lock-free add: if another thread replaced menuClick between the read and the swap,
                 // CompareExchange returns the newer value and the loop combines again from it.
                 do
                 {
-                    eventHandler = eventHandler1;
-                    EventHandler eventHandler2 = (EventHandler)Delegate.Combine(eventHandler, value);
-                    eventHandler1 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.n, eventHandler2, eventHandler);
+                    expected = actual;
+                    EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+                    actual = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.menuClick, updated, expected);
                 }
-                while ((object)eventHandler1 != (object)eventHandler);
+                while ((object)actual != (object)expected);
             }
             remove
             {
-                EventHandler eventHandler;
-                EventHandler eventHandler1 = this.n;
+                EventHandler expected;
+                EventHandler actual = this.menuClick;
                 // Same retry loop as add, using Delegate.Remove.
                 do
                 {
-                    eventHandler = eventHandler1;
-                    EventHandler eventHandler2 = (EventHandler)Delegate.Remove(eventHandler, value);
-                    eventHandler1 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.n, eventHandler2, eventHandler);
+                    expected = actual;
+                    EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+                    actual = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.menuClick, updated, expected);
                 }
-                while ((object)eventHandler1 != (object)eventHandler);
+                while ((object)actual != (object)expected);
             }
         }
 
         private void ContextButton_Click(CommandBarButton Ctrl, ref bool CancelDefault)
         {
-            this.n(this, new EventArgs());
+            this.menuClick(this, new EventArgs());
         }
 
         private void ChangingBar(CommandBar bar, bool Restore)
