@@ -22,26 +22,26 @@ namespace DraneDor
         public static bool Load(string filename)
         {
             LangUtils.lang.Clear();
-            bool flag = LangUtils.lang.LoadFromFile("en.lng", false);
-            bool flag1 = LangUtils.lang.LoadFromFile(filename, false);
-            if (!flag1)
+            bool enLoaded = LangUtils.lang.LoadFromFile("en.lng", false);
+            bool loaded = LangUtils.lang.LoadFromFile(filename, false);
+            if (!loaded)
             {
                 string defaultLangName = LangUtils.GetDefaultLangName();
-                flag1 = LangUtils.lang.LoadFromFile(string.Concat(defaultLangName, ".lng"), false);
-                if (!flag1)
+                loaded = LangUtils.lang.LoadFromFile(string.Concat(defaultLangName, ".lng"), false);
+                if (!loaded)
                 {
                     string primaryLangName = LangUtils.GetPrimaryLangName(defaultLangName);
                     if (primaryLangName != null)
                     {
-                        flag1 = LangUtils.lang.LoadFromFile(string.Concat(primaryLangName, ".lng"), false);
+                        loaded = LangUtils.lang.LoadFromFile(string.Concat(primaryLangName, ".lng"), false);
                     }
-                    if (!flag1)
+                    if (!loaded)
                     {
-                        flag1 = flag;
+                        loaded = enLoaded;
                     }
                 }
             }
-            return flag1;
+            return loaded;
         }
 
         /// <summary>
@@ -52,9 +52,9 @@ namespace DraneDor
         public static bool GetLangsInfo(ref ArrayList lang_files)
         {
             LangInfo langInfo;
-            string str = Path.GetDirectoryName(Assembly.GetAssembly(typeof(LangUtils)).Location);
-            string[] files = Directory.GetFiles(string.Concat(str, "\\lang\\"), "*.lng");
-            for (int i = 0; i < (int)files.Length; i++)
+            string dirPath = Path.GetDirectoryName(Assembly.GetAssembly(typeof(LangUtils)).Location);
+            string[] files = Directory.GetFiles(string.Concat(dirPath, "\\lang\\"), "*.lng");
+            for (int i = 0; i < files.Length; i++)
             {
                 string fileName = Path.GetFileName(files[i]);
                 LangUtils.GetLangInfo(fileName, out langInfo);
@@ -80,12 +80,12 @@ namespace DraneDor
         /// </summary>
         public static string GetPrimaryLangName(string lang_name)
         {
-            int num = lang_name.IndexOf('-');
-            if (num == -1)
+            int hyphen = lang_name.IndexOf('-');
+            if (hyphen == -1)
             {
                 return null;
             }
-            return lang_name.Substring(0, num);
+            return lang_name.Substring(0, hyphen);
         }
 
         /// <summary>
