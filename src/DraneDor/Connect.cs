@@ -442,7 +442,7 @@ namespace DraneDor
 				
 				// Only the value 1 counts as incoming. Any other nonzero value is recorded as
 				// outgoing.
-				callsHistory.Add(phone_dialable, (info.IsIncoming == 1)?true:false);
+				callsHistory.Add(phone_dialable, info.IsIncoming == 1);
 				
 				Log.WriteLine("rancom_CallInfoChanged::AddToHistory  thread[" + Thread.CurrentThread.ManagedThreadId + "]  ", 1);
 				
@@ -674,7 +674,7 @@ namespace DraneDor
 			
 			foreach(MAPIFolder folder in contactsFolders)
 			{
-				Items items = (Items)folder.Items.Restrict(filter);
+				Items items = folder.Items.Restrict(filter);
 				if(items.Count != 0)
 				{
 					// Items collections are indexed from 1. The matching collection is left
