@@ -83,8 +83,8 @@ namespace DraneDor
             {
                 EventHandler expected;
                 EventHandler actual = this.menuClick;
-                // Lock-free add: if another thread replaced menuClick between the read and the swap,
-                // CompareExchange returns the newer value and the loop combines again from it.
+                // Lock-free add: if another thread replaced menuClick between the read and the
+                // swap, CompareExchange returns the newer value and the loop combines again from it.
                 do
                 {
                     expected = actual;
